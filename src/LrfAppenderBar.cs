@@ -78,6 +78,10 @@ namespace LrfAppenderBar
             {
                 MessageBox.Show("BBeBinderPlugins.dll not found.");
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private MethodInfo _defSaveAs;
@@ -120,6 +124,7 @@ namespace LrfAppenderBar
             // 
             // filePathComboBox
             // 
+            this.filePathComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.filePathComboBox.FormattingEnabled = true;
             this.filePathComboBox.Location = new System.Drawing.Point(6, 9);
             this.filePathComboBox.Name = "filePathComboBox";
@@ -220,6 +225,14 @@ namespace LrfAppenderBar
 
         private void lrfLink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
+            // A plug-in that failed to load is loaded again: a mended entry is taken, a missing one
+            // is reported once more.
+            if (_defSaveAs == null)
+            {
+                LoadBBeBinder();
+                if (_defSaveAs == null) return;
+            }
+
             var selectedItem = (FilePathItem)this.filePathComboBox.SelectedItem;
             Explorer.StatusText = "saving...";
             // SaveAs runs on the UI thread; the status text and the "done!" message appear only

@@ -79,6 +79,9 @@ namespace LrfAppenderBar
             var filePathComboBox = (ComboBox)bar.Controls.Find("filePathComboBox", true)[0];
             filePathComboBox.SelectedIndex = filePathComboBox.Items.Add(new FilePathItem { FileName = "book.lrf", FullPath = book });
             var idTextBox = bar.Controls.Find("idTextBox", true)[0];
+            // A key typed into the file box (WM_CHAR) leaves the chosen file selected.
+            typeof(ComboBox).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(filePathComboBox, new object[] { Message.Create(filePathComboBox.Handle, 0x102, (IntPtr)'x', IntPtr.Zero) });
 
             var story = "Once upon a time" + Environment.NewLine;
             idTextBox.Text = "story";
@@ -118,14 +121,16 @@ namespace LrfAppenderBar
         [Fact]
         public void LoadingThePlugInReportsEachMissingPart()
         {
-            CreateBar(null);
+            var bar = CreateBar(null);
+            Assert.Equal(Key + " entry does not exist.", _message);
+            AnswerMessage(() => Click(bar, "lrfLink"));
             Assert.Equal(Key + " entry does not exist.", _message);
 
             CreateBar(Path.Combine(_dir, "BBeBinderPlugins.dll"));
             Assert.Equal("BBeBinderPlugins.dll not found.", _message);
 
-            var wrongDll = Assert.Throws<Exception>(() => CreateBar(typeof(BandObject).Assembly.Location));
-            Assert.Equal("can't find BBeBWriter, wrong dll", wrongDll.Message);
+            CreateBar(typeof(BandObject).Assembly.Location);
+            Assert.Equal("can't find BBeBWriter, wrong dll", _message);
         }
     }
 }
