@@ -54,7 +54,7 @@ namespace LrfAppenderBar
             {
                 // An empty value name reads the key's default value; the "" fallback and a missing
                 // key both end in the empty check below.
-                _bbeBinderPath =  (string)Registry.GetValue(REGISTRY_PATH, "", "");
+                _bbeBinderPath = (string)Registry.GetValue(REGISTRY_PATH, "", "");
                 if (string.IsNullOrEmpty(_bbeBinderPath))
                 {
                     MessageBox.Show(REGISTRY_PATH + @" entry does not exist.");
