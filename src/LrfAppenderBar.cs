@@ -213,13 +213,11 @@ namespace LrfAppenderBar
                     }
                 }
 
-                {
-                    // The combo box shows only FileName, so two paths with the same file name look
-                    // alike in the list.
-                    var newItem = new FilePathItem { FileName = Path.GetFileName(fullPath), FullPath = fullPath };
-                    this.filePathComboBox.Items.Add(newItem);
-                    this.filePathComboBox.SelectedItem = newItem;
-                }
+                // The combo box shows only FileName, so two paths with the same file name look
+                // alike in the list.
+                var newItem = new FilePathItem { FileName = Path.GetFileName(fullPath), FullPath = fullPath };
+                this.filePathComboBox.Items.Add(newItem);
+                this.filePathComboBox.SelectedItem = newItem;
             }
         }
 
